@@ -1,0 +1,32 @@
+namespace WebAnalyzer.UrlInfo
+{
+    public enum AnalyzeModes
+    {
+        FullAnalyze,
+        HeadAnalyze,
+        NotAnalyze
+    }
+
+    public enum MessageTypes
+    {
+        Normal,
+        Warning,
+        Error
+    }
+    public enum ProxyModes
+    {
+        NoProxy,
+        SystemProxy,
+        SpecifiedProxy
+    }
+    public enum UrlDownloadStatuses
+    {
+        NotAvailable,
+        HeadRecieved,
+        ContentRecieved,
+        FatalError,
+        Downloading,
+        Canceled
+    }
+
+}

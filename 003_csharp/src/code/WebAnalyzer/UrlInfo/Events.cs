@@ -1,0 +1,4 @@
+namespace WebAnalyzer
+{
+    public delegate void UrlContentEventHandler(object Sender, UrlContentEventHandlerArg e);
+}
