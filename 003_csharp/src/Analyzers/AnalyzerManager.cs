@@ -83,8 +83,9 @@ namespace WebAnalyzer.Analyzers
 
         private static void work_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (AnalyzeFinished != null) AnalyzeFinished(null, new UrlContentEventHandlerArg(ActiveAnalyze));
+            UrlContent content = ActiveAnalyze;
             ActiveAnalyze = null;
+            if (AnalyzeFinished != null) AnalyzeFinished(null, new UrlContentEventHandlerArg(content));
         }
         private static void work_DoWork(object sender, DoWorkEventArgs e)
         {

@@ -273,7 +273,7 @@ namespace WebAnalyzer {
             RaiseAnalyzeFinished(e.Content);
             // دریافت نشانی های مرتبط با نشانی جاری و افزودن ایشان به صف دریافت نشانی ها
             foreach (var st in e.Content.RelatedUrls) {
-                if (
+                if (FollowUrls &&
                       (
                        st.ToLower().StartsWith("http:") ||
                        st.ToLower().StartsWith("https:")

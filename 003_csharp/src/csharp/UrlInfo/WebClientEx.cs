@@ -23,7 +23,8 @@ namespace WebAnalyzer.UrlInfo {
         public WebResponse Response {
             get {
                 Type type = typeof(WebClient);
-                FieldInfo fieldInfo = type.GetField("m_WebResponse", BindingFlags.NonPublic | BindingFlags.Instance);
+                FieldInfo fieldInfo = type.GetField("m_WebResponse", BindingFlags.NonPublic | BindingFlags.Instance)
+                    ?? type.GetField("_webResponse", BindingFlags.NonPublic | BindingFlags.Instance);
                 WebResponse response = (WebResponse)fieldInfo.GetValue(this);
                 return response;
             }
