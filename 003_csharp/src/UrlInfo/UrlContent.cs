@@ -118,6 +118,7 @@ namespace WebAnalyzer.UrlInfo
             _webClient = new WebClientEx();
             _webClient.Headers.Add("user-agent", ApplicationResource.BrowserName);
             _webClient.HeadOnly = HeadOnly;
+            _webClient.Timeout = Project.RequestTimeout;
 
             switch (Project.ProxyMode)
             {

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using WebAnalyzer.Analyzers;
-using Microsoft.Windows.Controls;
 using WebAnalyzer;
 
 namespace IronWebAnalyzer

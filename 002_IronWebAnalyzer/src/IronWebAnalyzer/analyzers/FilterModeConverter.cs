@@ -1,6 +1,7 @@
 using System;
 using WebAnalyzer;
 using WebAnalyzer.Analyzers;
+using UrlInfo = WebAnalyzer.UrlInfo;
 using System.Windows.Data;
 
 namespace IronWebAnalyzer
@@ -18,12 +19,10 @@ namespace IronWebAnalyzer
                 {
                     case UrlInfo.AnalyzeModes.FullAnalyze:
                         return "Full Analyze";
-                    case UrlInfo.AnalyzeModes.HeadDownload:
+                    case UrlInfo.AnalyzeModes.HeadAnalyze:
                         return "Head Download";
                     case UrlInfo.AnalyzeModes.NotAnalyze:
                         return "Not Analyze";
-                    case UrlInfo.AnalyzeModes.UNKNOWN:
-                        return "UNKNOWN";
                 }
             }
             return "UNKNOWN";

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Net;
 using WebAnalyzer;
+using UrlInfo = WebAnalyzer.UrlInfo;
 
 namespace IronWebAnalyzer
 {
@@ -31,9 +32,9 @@ namespace IronWebAnalyzer
                 if (rdbDisableProxy.IsChecked.GetValueOrDefault())
                     return UrlInfo.ProxyModes.NoProxy;
                 if (rdbSystemProxy.IsChecked.GetValueOrDefault())
-                    return UrlInfo.ProxyModes.SystemSettings;
+                    return UrlInfo.ProxyModes.SystemProxy;
 
-                return UrlInfo.ProxyModes.CustomProxy;
+                return UrlInfo.ProxyModes.SpecifiedProxy;
             }
             set
             {
@@ -42,10 +43,10 @@ namespace IronWebAnalyzer
                     case UrlInfo.ProxyModes.NoProxy:
                         rdbDisableProxy.IsChecked = true;
                         break;
-                    case UrlInfo.ProxyModes.CustomProxy:
+                    case UrlInfo.ProxyModes.SpecifiedProxy:
                         rdbCustomProxy.IsChecked = true;
                         break;
-                    case UrlInfo.ProxyModes.SystemSettings:
+                    case UrlInfo.ProxyModes.SystemProxy:
                         rdbSystemProxy.IsChecked = true;
                         break;
                 }
@@ -56,7 +57,7 @@ namespace IronWebAnalyzer
         {
             IronWebAnalyzer.Properties.Settings.Default.HaveProxy = ProxyMode;
 
-            if (ProxyMode == UrlInfo.ProxyModes.CustomProxy)
+            if (ProxyMode == UrlInfo.ProxyModes.SpecifiedProxy)
             {
                 IronWebAnalyzer.Properties.Settings.Default.ProxyAddress = txtProxy.Text;
                 IronWebAnalyzer.Properties.Settings.Default.ProxyPort = int.Parse(txtPort.Text);

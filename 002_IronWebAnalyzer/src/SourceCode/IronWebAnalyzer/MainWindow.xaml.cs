@@ -126,8 +126,9 @@ namespace IronWebAnalyzer
         private static void InitProxy()
         {
             Project.ProxyMode = (UrlInfo.ProxyModes)Settings.Default.HaveProxy;
-            if (Project.ProxyMode == UrlInfo.ProxyModes.UseProxy)
+            if (Project.ProxyMode == UrlInfo.ProxyModes.SpecifiedProxy)
                 Project.Proxy = new WebProxy(Settings.Default.ProxyAddress, Settings.Default.ProxyPort);
+            Project.RequestTimeout = Settings.Default.Timeout;
         }
 
         public Boolean CanRemoveFilter
@@ -458,7 +459,7 @@ namespace IronWebAnalyzer
 
             foreach (UrlInfo.UrlContent u in UrlGrid.SelectedItems)
             {
-                if (u.DownloadStatus == UrlInfo.UrlDownloadStatuses.WaitingForAnalyze)
+                if (u.DownloadStatus == UrlInfo.UrlDownloadStatuses.Downloading)
                 {
                     e.CanExecute = false;
                     return;
@@ -495,7 +496,7 @@ namespace IronWebAnalyzer
 
         private void URL_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = (UrlGrid.SelectedItems.Count == 1 && (((UrlContent)UrlGrid.SelectedItem).DownloadStatus == UrlDownloadStatuses.Completed || ((UrlContent)UrlGrid.SelectedItem).DownloadStatus == UrlDownloadStatuses.Error));
+            e.CanExecute = (UrlGrid.SelectedItems.Count == 1 && (((UrlContent)UrlGrid.SelectedItem).DownloadStatus == UrlDownloadStatuses.ContentRecieved || ((UrlContent)UrlGrid.SelectedItem).DownloadStatus == UrlDownloadStatuses.FatalError));
             e.Handled = true;
         }
 
@@ -712,7 +713,7 @@ namespace IronWebAnalyzer
         private void DefaultFilters_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             ClearFilters.Command.Execute(null);
-            App.Project.DownloadFilters.Add(new UrlFilter(App.Project.MainUrl, UrlInfo.AnalyzeModes.AnalyzeNone));
+            App.Project.DownloadFilters.Add(new UrlFilter(App.Project.MainUrl, UrlInfo.AnalyzeModes.FullAnalyze));
             _UP_FILTER = false;
             RefreshList();
         }

@@ -1,0 +1,34 @@
+using System;
+using System.Linq;
+using System.Windows;
+
+namespace IronWebAnalyzer
+{
+    /// <summary>
+    /// Interaction logic for UrlList.xaml
+    /// </summary>
+    public partial class UrlList : Window
+    {
+        public UrlList()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// The non-empty lines of the text box
+        /// </summary>
+        public string[] Urls
+        {
+            get
+            {
+                return txtURLs.Text.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)
+                    .Select(x => x.Trim()).Where(x => x != "").ToArray();
+            }
+        }
+
+        private void btnOK_Click(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
+    }
+}
