@@ -72,7 +72,7 @@ namespace AnalyzerEditor
                 
                 ScriptEngine engine = runtime.GetEngine("IronPython");
                 ScriptScope Scope = engine.CreateScope();
-                Scope.SetVariable("content", content);
+                Scope.SetVariable("Content", content);
                 ScriptSource source = engine.CreateScriptSourceFromString(Code, SourceCodeKind.Statements);
                 source.Execute(Scope);
             }

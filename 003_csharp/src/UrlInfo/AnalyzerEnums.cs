@@ -11,7 +11,8 @@ namespace WebAnalyzer.UrlInfo
     {
         Normal,
         Warning,
-        Error
+        Error,
+        Analyzer
     }
     public enum ProxyModes
     {
