@@ -20,73 +20,73 @@ namespace WebAnalyzer.Tests
 
         static string NewFolder()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "wa-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            return dir;
+            string Folder = Path.Combine(Path.GetTempPath(), "wa-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Folder);
+            return Folder;
         }
 
         [Fact]
         public void UserWrittenFileLoadsAndSurvivesSave()
         {
-            string dir = NewFolder();
-            string path = Path.Combine(dir, "title.py");
-            File.WriteAllText(path, UserFile);
+            string Folder = NewFolder();
+            string FilePath = Path.Combine(Folder, "title.py");
+            File.WriteAllText(FilePath, UserFile);
 
-            var analyzer = new Analyzer(path);
-            Assert.Equal("Title Checker", analyzer.Name);
-            Assert.Equal(new[] { "text/html", "application/xhtml+xml" }, analyzer.ContentTypes);
-            Assert.True(analyzer.CanAnalyze("application/xhtml+xml"));
-            Assert.False(analyzer.CanAnalyze("text/css"));
-            string code = analyzer.Code.Replace("\r\n", "\n");
-            Assert.Equal("if Content.AsHtml is None:\n    Content.AddMessage('not html', 'w')\n", code);
+            var UserAnalyzer = new Analyzer(FilePath);
+            Assert.Equal("Title Checker", UserAnalyzer.Name);
+            Assert.Equal(new[] { "text/html", "application/xhtml+xml" }, UserAnalyzer.ContentTypes);
+            Assert.True(UserAnalyzer.CanAnalyze("application/xhtml+xml"));
+            Assert.False(UserAnalyzer.CanAnalyze("text/css"));
+            string Code = UserAnalyzer.Code.Replace("\r\n", "\n");
+            Assert.Equal("if Content.AsHtml is None:\n    Content.AddMessage('not html', 'w')\n", Code);
 
-            string copy = Path.Combine(dir, "copy.py");
-            analyzer.Save(copy);
-            var loaded = new Analyzer();
-            loaded.Load(copy);
-            Assert.Equal(analyzer.Name, loaded.Name);
-            Assert.Equal(analyzer.Description, loaded.Description);
-            Assert.Equal(analyzer.ContentTypes, loaded.ContentTypes);
-            Assert.Equal(code, loaded.Code.Replace("\r\n", "\n"));
+            string Copy = Path.Combine(Folder, "Copy.py");
+            UserAnalyzer.Save(Copy);
+            var Loaded = new Analyzer();
+            Loaded.Load(Copy);
+            Assert.Equal(UserAnalyzer.Name, Loaded.Name);
+            Assert.Equal(UserAnalyzer.Description, Loaded.Description);
+            Assert.Equal(UserAnalyzer.ContentTypes, Loaded.ContentTypes);
+            Assert.Equal(Code, Loaded.Code.Replace("\r\n", "\n"));
         }
 
         [Fact]
         public void FilesThatAreNotAnalyzersAreRefused()
         {
-            string dir = NewFolder();
-            string noClause = Path.Combine(dir, "noclause.py");
-            File.WriteAllText(noClause, "### Name X\nprint('x')\n");
-            string noHeader = Path.Combine(dir, "noheader.py");
-            File.WriteAllText(noHeader, "###; Analyzer Body;\nprint('x')\n");
+            string Folder = NewFolder();
+            string NoClause = Path.Combine(Folder, "noclause.py");
+            File.WriteAllText(NoClause, "### Name X\nprint('x')\n");
+            string NoHeader = Path.Combine(Folder, "noheader.py");
+            File.WriteAllText(NoHeader, "###; Analyzer Body;\nprint('x')\n");
 
-            Assert.Throws<FileLoadException>(() => new Analyzer(noClause));
-            Assert.Throws<FileLoadException>(() => new Analyzer(noHeader));
+            Assert.Throws<FileLoadException>(() => new Analyzer(NoClause));
+            Assert.Throws<FileLoadException>(() => new Analyzer(NoHeader));
         }
 
         [Fact]
         public void LoadAnalyzersTakesPyFilesAndReportsBadOnes()
         {
-            string dir = NewFolder();
-            File.WriteAllText(Path.Combine(dir, "good.py"), UserFile);
-            File.WriteAllText(Path.Combine(dir, "notes.txt"), UserFile);
-            File.WriteAllText(Path.Combine(dir, "bad.py"), "print('no header')\n");
-            var errors = new List<Exception>();
-            ErrorEventHandler onError = (s, e) => errors.Add(e.GetException());
+            string Folder = NewFolder();
+            File.WriteAllText(Path.Combine(Folder, "good.py"), UserFile);
+            File.WriteAllText(Path.Combine(Folder, "notes.txt"), UserFile);
+            File.WriteAllText(Path.Combine(Folder, "bad.py"), "print('no header')\n");
+            var Errors = new List<Exception>();
+            ErrorEventHandler OnError = (s, e) => Errors.Add(e.GetException());
 
             AnalyzerManager.Clear();
-            AnalyzerManager.LoadError += onError;
+            AnalyzerManager.LoadError += OnError;
             try
             {
-                AnalyzerManager.LoadAnalyzers(dir);
+                AnalyzerManager.LoadAnalyzers(Folder);
             }
             finally
             {
-                AnalyzerManager.LoadError -= onError;
+                AnalyzerManager.LoadError -= OnError;
             }
 
             Assert.Single(AnalyzerManager.AnalyzerList);
-            Assert.Equal(Path.Combine(dir, "good.py"), AnalyzerManager.AnalyzerList[0].FilePath);
-            Assert.IsType<FileLoadException>(Assert.Single(errors));
+            Assert.Equal(Path.Combine(Folder, "good.py"), AnalyzerManager.AnalyzerList[0].FilePath);
+            Assert.IsType<FileLoadException>(Assert.Single(Errors));
             AnalyzerManager.Clear();
         }
     }

@@ -730,7 +730,10 @@ namespace IronWebAnalyzer
         }
         private void FilterMessages_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            SetFilter(((UrlInfo.UrlMessage)AllMessagesGrid.SelectedItem).URL);
+            if (tbiMessages.IsSelected)
+                SetFilter(((UrlInfo.UrlMessage)AllMessagesGrid.SelectedItem).URL);
+            else
+                SetFilter(((UrlInfo.UrlContent)UrlGrid.SelectedItem).URL);
             _UP_MESSAGE = false;
             RefreshList();
         }
