@@ -29,23 +29,40 @@ namespace WebAnalyzer.Tests
         }
 
         /// <summary>
-        /// Runs the project until nothing is queued, downloading or analyzing, with its events on one thread as in the program.
+        /// Runs Body with the core's events on one thread, as in the program.
         /// </summary>
-        static void Crawl(Project Project)
+        static void OnOneThread(Action<MessageLoop> Body)
         {
             SynchronizationContext Previous = SynchronizationContext.Current;
             MessageLoop Loop = new MessageLoop();
             SynchronizationContext.SetSynchronizationContext(Loop);
             try
             {
-                Project.Start();
-                Assert.True(Loop.RunUntil(() => Project.UrlQueue.Count == 0 && Project.ActiveDownload == null && !AnalyzerManager.IsAnalyzing, TimeSpan.FromSeconds(60)));
+                Body(Loop);
             }
             finally
             {
-                Project.Stop();
                 SynchronizationContext.SetSynchronizationContext(Previous);
             }
+        }
+
+        /// <summary>
+        /// Runs the project until nothing is queued, downloading or analyzing.
+        /// </summary>
+        static void Crawl(Project Project)
+        {
+            OnOneThread(Loop =>
+            {
+                try
+                {
+                    Project.Start();
+                    Assert.True(Loop.RunUntil(() => Project.UrlQueue.Count == 0 && Project.ActiveDownload == null && !AnalyzerManager.IsAnalyzing, TimeSpan.FromSeconds(60)));
+                }
+                finally
+                {
+                    Project.Stop();
+                }
+            });
         }
 
         static UrlContent Find(Project Project, string Url)
@@ -158,20 +175,13 @@ namespace WebAnalyzer.Tests
                 LoadLinksAnalyzer();
                 Project Project = new Project(Site.Root + "slow/page.html", "Stop");
                 Project.AddUrlToQueue(Site.Root + "page2.html");
-                SynchronizationContext Previous = SynchronizationContext.Current;
-                MessageLoop Loop = new MessageLoop();
-                SynchronizationContext.SetSynchronizationContext(Loop);
-                try
+                OnOneThread(Loop =>
                 {
                     Project.Start();
                     Assert.Equal(Site.Root + "slow/page.html", Project.ActiveDownload.URL);
                     Project.Stop();
                     Loop.RunUntil(() => false, TimeSpan.FromSeconds(3));
-                }
-                finally
-                {
-                    SynchronizationContext.SetSynchronizationContext(Previous);
-                }
+                });
 
                 Assert.False(Project.IsRunningMode);
                 Assert.Null(Project.ActiveDownload);

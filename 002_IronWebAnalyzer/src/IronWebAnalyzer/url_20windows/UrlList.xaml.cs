@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using System.Windows;
 
@@ -21,7 +20,7 @@ namespace IronWebAnalyzer
         {
             get
             {
-                return txtURLs.Text.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)
+                return txtURLs.Text.Split('\r', '\n')
                     .Select(x => x.Trim()).Where(x => x != "").ToArray();
             }
         }
