@@ -167,6 +167,31 @@ namespace WebAnalyzer.Tests
         }
 
         [Fact]
+        public void EachAnalyzerRunsOnlyOnTheContentTypesItNames()
+        {
+            using (TestSite Site = NewSite())
+            {
+                Site.Add("/data.xml", "text/xml; charset=utf-8", "<data><item/><item/></data>");
+                LoadLinksAnalyzer();
+                string XmlAnalyzer = Path.Combine(Path.GetTempPath(), "wa-xml-" + Guid.NewGuid().ToString("N") + ".py");
+                File.WriteAllText(XmlAnalyzer, "###; Analyzer Body;\n### Name XmlCount\n### ContentType application/xml; text/xml\nxml = Content.AsXml\nif xml is not None:\n    Content.AddMessage('%d elements' % xml.GetElementsByTagName('*').Count, 'n')\n");
+                AnalyzerManager.AddAnalyzer(new Analyzer(XmlAnalyzer));
+                Project Project = new Project(Site.Root, "Types") { FollowUrls = false };
+                Project.AddUrlToQueue("data.xml");
+
+                Crawl(Project);
+
+                UrlMessage Count = Assert.Single(Find(Project, Site.Root + "data.xml").Messages);
+                Assert.Equal("XmlCount", Count.AnalyzerName);
+                Assert.Equal("3 elements", Count.Description);
+                Assert.Empty(Find(Project, Site.Root + "data.xml").RelatedUrls);
+                Assert.Empty(Find(Project, Site.Root).Messages);
+                Assert.Equal(4, Find(Project, Site.Root).RelatedUrls.Count);
+                AnalyzerManager.Clear();
+            }
+        }
+
+        [Fact]
         public void StopPutsTheActiveUrlBackAtTheHeadOfTheQueue()
         {
             using (TestSite Site = NewSite())

@@ -91,7 +91,7 @@ namespace WebAnalyzer.Analyzers
         {
             UrlContent content = (UrlContent)e.Argument;
             PythonContent py = new PythonContent(content);
-            foreach (Analyzer an in Analyzers.Where(x => x.IsActive))
+            foreach (Analyzer an in Analyzers.Where(x => x.IsActive && x.CanAnalyze(content.ContentType.Split(';')[0])))
             {
                 py.AnalyzerName = an.Name;
                 try
