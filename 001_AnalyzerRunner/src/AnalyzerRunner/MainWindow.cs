@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 
@@ -119,7 +120,7 @@ namespace AnalyzerEditor
                 else
                     MessageBox.Show("Could not download '" + Url + "'\n" + Content.FatalErrorMessage, "Download", MessageBoxButton.OK, MessageBoxImage.Error);
             }
-            new Runner(Downloads.ToArray(), txtCode.Text) { Owner = this }.ShowDialog();
+            new Runner(Downloads.Where(x => TestUrls.Contains(x.URL)).ToArray(), txtCode.Text) { Owner = this }.ShowDialog();
         }
 
         void ClearDownloads_Executed(object sender, ExecutedRoutedEventArgs e)

@@ -147,7 +147,7 @@ namespace IronWebAnalyzer
                     if (rr.Count() == 1)
                         return rr.First().Messages;
                     else
-                        return null;
+                        return new List<UrlInfo.UrlMessage>();
                 }
                 else
                 {
@@ -496,7 +496,7 @@ namespace IronWebAnalyzer
 
         private void URL_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = (UrlGrid.SelectedItems.Count == 1 && (((UrlContent)UrlGrid.SelectedItem).DownloadStatus == UrlDownloadStatuses.ContentRecieved || ((UrlContent)UrlGrid.SelectedItem).DownloadStatus == UrlDownloadStatuses.FatalError));
+            e.CanExecute = (UrlGrid.SelectedItems.Count == 1 && (((UrlContent)UrlGrid.SelectedItem).DownloadStatus == UrlDownloadStatuses.ContentRecieved || ((UrlContent)UrlGrid.SelectedItem).DownloadStatus == UrlDownloadStatuses.HeadRecieved || ((UrlContent)UrlGrid.SelectedItem).DownloadStatus == UrlDownloadStatuses.FatalError));
             e.Handled = true;
         }
 
