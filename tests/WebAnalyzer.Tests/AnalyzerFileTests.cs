@@ -48,6 +48,15 @@ namespace WebAnalyzer.Tests
             Assert.Equal(UserAnalyzer.Description, Loaded.Description);
             Assert.Equal(UserAnalyzer.ContentTypes, Loaded.ContentTypes);
             Assert.Equal(Code, Loaded.Code.Replace("\r\n", "\n"));
+
+            var Edited = new Analyzer(Copy);
+            Edited.Name = "Renamed";
+            Edited.Save();
+            Assert.Equal(Code, new Analyzer(Copy).Code.Replace("\r\n", "\n"));
+
+            string NoType = Path.Combine(Folder, "notype.py");
+            File.WriteAllText(NoType, "###; Analyzer Body;\n### Name No Type\nprint('x')\n");
+            Assert.False(new Analyzer(NoType).CanAnalyze("text/html"));
         }
 
         [Fact]

@@ -98,6 +98,9 @@ namespace WebAnalyzer.Tests
                 Assert.Equal(UrlDownloadStatuses.FatalError, Missing.DownloadStatus);
                 Assert.Contains(Missing.Messages, m => m.AnalyzerName == "[Downloader]" && m.MessageType == MessageTypes.Error && m.Description.Contains("404"));
                 Assert.Equal(UrlDownloadStatuses.HeadRecieved, Find(Project, R + "notes.txt").DownloadStatus);
+
+                Crawl(new Project(R, "Next"));
+                Assert.Equal(3, Analyzed.Count);
             }
         }
 
@@ -151,10 +154,11 @@ namespace WebAnalyzer.Tests
         {
             using (TestSite Site = NewSite())
             {
-                LoadLinksAnalyzer();
                 string Broken = Path.Combine(Path.GetTempPath(), "wa-broken-" + Guid.NewGuid().ToString("N") + ".py");
-                File.WriteAllText(Broken, "###; Analyzer Body;\n### Name Broken\n### ContentType text/html\nraise Exception('boom')\n");
+                File.WriteAllText(Broken, "###; Analyzer Body;\n### Name Broken\n### ContentType text/html\nContent.AddMessage('partial', 'w')\nContent.AddUrl('partial.html')\nraise Exception('boom')\n");
+                AnalyzerManager.Clear();
                 AnalyzerManager.AddAnalyzer(new Analyzer(Broken));
+                AnalyzerManager.LoadAnalyzers(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "analyzers"));
                 Project Project = new Project(Site.Root, "Broken");
 
                 Crawl(Project);
@@ -162,6 +166,7 @@ namespace WebAnalyzer.Tests
                 foreach (string Url in new[] { Site.Root, Site.Root + "page2.html" })
                     Assert.Contains(Find(Project, Url).Messages, m => m.AnalyzerName == "[Analyzer Runner]" && m.MessageType == MessageTypes.Error && m.Description.Contains("boom"));
                 Assert.Equal(5, Project.UrlContentList.Count);
+                Assert.DoesNotContain(Project.UrlContentList.SelectMany(x => x.Messages), m => m.Description == "partial");
                 AnalyzerManager.Clear();
             }
         }
@@ -216,6 +221,27 @@ namespace WebAnalyzer.Tests
         }
 
         [Fact]
+        public void ANewAsyncDownloadReplacesTheOneStillRunning()
+        {
+            using (TestSite Site = NewSite())
+            {
+                Site.Add("/slow/page.html", "text/html", "<html></html>");
+                UrlContent Content = new UrlContent(Site.Root + "slow/page.html");
+                int Completed = 0;
+                Content.DownloadCompleted += (s, e) => Completed++;
+                OnOneThread(Loop =>
+                {
+                    Content.DownloadContentASync();
+                    Content.DownloadHeadASync();
+                    Loop.RunUntil(() => Completed > 0, TimeSpan.FromSeconds(5));
+                });
+
+                Assert.Equal(1, Completed);
+                Assert.Equal(UrlDownloadStatuses.HeadRecieved, Content.DownloadStatus);
+            }
+        }
+
+        [Fact]
         public void ScriptApiSeesPagesAsHtmlXmlAndMessages()
         {
             using (TestSite Site = NewSite())
@@ -229,6 +255,14 @@ namespace WebAnalyzer.Tests
                 PythonContent TextContent = new PythonContent(Text);
                 Assert.Null(TextContent.AsHtml);
                 Assert.Equal("plain notes", TextContent.AsString);
+                Site.Add("/latin.html", "text/html; charset=iso-8859-1", "café");
+                Site.Add("/utf8.html", "text/html", "café");
+                foreach (string Page in new[] { "latin.html", "utf8.html" })
+                {
+                    UrlContent Encoded = new UrlContent(Site.Root + Page);
+                    Encoded.DownloadContent();
+                    Assert.Equal("café", new PythonContent(Encoded).AsString);
+                }
 
                 PythonContent XmlContent = new PythonContent(Xml) { AnalyzerName = "Xml" };
                 Assert.Null(XmlContent.AsXml);

@@ -29,7 +29,7 @@ namespace WebAnalyzer.Tests
             new Thread(Serve) { IsBackground = true }.Start();
         }
 
-        /// <summary>Serves Body at Path; a path under /slow/ answers after two seconds.</summary>
+        /// <summary>Serves Body at Path in the charset its content type names, else UTF-8; a path under /slow/ answers after two seconds.</summary>
         public void Add(string Path, string ContentType, string Body)
         {
             Pages[Path] = new KeyValuePair<string, string>(ContentType, Body);
@@ -58,7 +58,8 @@ namespace WebAnalyzer.Tests
                     Context.Response.StatusCode = 404;
                 else
                 {
-                    byte[] Data = Encoding.UTF8.GetBytes(Page.Value);
+                    int Charset = Page.Key.IndexOf("charset=");
+                    byte[] Data = (Charset < 0 ? Encoding.UTF8 : Encoding.GetEncoding(Page.Key.Substring(Charset + 8))).GetBytes(Page.Value);
                     Context.Response.ContentType = Page.Key;
                     Context.Response.ContentLength64 = Data.Length;
                     if (Context.Request.HttpMethod != "HEAD")

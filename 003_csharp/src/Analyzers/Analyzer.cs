@@ -35,21 +35,26 @@ namespace WebAnalyzer.Analyzers
             String Data;
 
             bool isload = false;
-            line = reader.ReadLine();
-            if(line.ToLower().Trim().Replace(" ","") != ApplicationResource.AnalyzerBeginClause)
-                throw new FileLoadException("The '" + FilePath + "' do not start with Iron Python Analyzer clause");
-
-            while ((line = reader.ReadLine()) != null)
+            try
             {
-                if (ParseLine(line, out Identifier, out Data))
+                line = reader.ReadLine();
+                if(line.ToLower().Trim().Replace(" ","") != ApplicationResource.AnalyzerBeginClause)
+                    throw new FileLoadException("The '" + FilePath + "' do not start with Iron Python Analyzer clause");
+
+                while ((line = reader.ReadLine()) != null)
                 {
-                    ValuesDictionary.Add(Identifier.ToUpper(), Data);
-                    isload = true;
+                    if (ParseLine(line, out Identifier, out Data))
+                    {
+                        ValuesDictionary.Add(Identifier.ToUpper(), Data);
+                        isload = true;
+                    }
                 }
             }
-
-            reader.Close();
-            reader.Dispose();
+            finally
+            {
+                reader.Close();
+                reader.Dispose();
+            }
 
             if (!isload)
                 throw new FileLoadException("The '" + FilePath + "' is not Iron Python Analyzer");
@@ -79,7 +84,7 @@ namespace WebAnalyzer.Analyzers
         public String[] ContentTypes
         {
             get {
-                String[] types = ValuesDictionary["CONTENTTYPE"].Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                String[] types = (GetValue("CONTENTTYPE") ?? "").Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                 List<String> ls = new List<string>();
                 foreach (String type in types)
                     ls.Add( type.Trim() );
@@ -202,6 +207,7 @@ namespace WebAnalyzer.Analyzers
         public void Save(String FilePath)
         {
             StreamWriter writer = null;
+            String Code = this.Code;
 
             try
             {
@@ -212,8 +218,8 @@ namespace WebAnalyzer.Analyzers
                     writer.WriteLine( ApplicationResource.PythonCommentBegin + key + " " + ValuesDictionary[key]);
                 }
 
-                if (this._Code != String.Empty)
-                    writer.Write(this._Code);
+                if (Code != String.Empty)
+                    writer.Write(Code);
 
 
                 writer.Close();

@@ -85,6 +85,7 @@ namespace WebAnalyzer.Analyzers
         {
             UrlContent content = ActiveAnalyze;
             ActiveAnalyze = null;
+            if (e.Error != null) content.Messages.Add(new UrlMessage(content.URL, "[Analyzer Runner]", "Analyzing failed with exception: " + e.Error.Message, MessageTypes.Error));
             if (AnalyzeFinished != null) AnalyzeFinished(null, new UrlContentEventHandlerArg(content));
         }
         private static void work_DoWork(object sender, DoWorkEventArgs e)
@@ -111,6 +112,7 @@ namespace WebAnalyzer.Analyzers
                 catch (Exception ex)
                 {
                     content.Messages.Add(new UrlMessage(py.Url, "[Analyzer Runner]", "Running analyzer '" + an.Name + "' faild with exception: " + ex.Message + "\nIf you made this analyzer yourself try to debug it otherwise contanct with application website.", MessageTypes.Error));
+                    py.Clear();
                     continue;
                 }
 

@@ -162,6 +162,7 @@ namespace WebAnalyzer.UrlInfo
                     this.Data = webclient.DownloadData(new Uri(this.URL));
                     this.BytesReceived = this.Data.Length;
                     this.TotalBytesToReceive = this.Data.Length;
+                    this.DownloadPercentage = 100;
 
                     if (webclient.HeadOnly)
                         this.DownloadStatus = UrlDownloadStatuses.HeadRecieved;
@@ -197,7 +198,7 @@ namespace WebAnalyzer.UrlInfo
 
         void WebClient_DownloadCompleted(object sender, DownloadDataCompletedEventArgs e)
         {
-            if (DownloadStatus == UrlDownloadStatuses.Canceled)
+            if (DownloadStatus == UrlDownloadStatuses.Canceled || sender != _webClient)
                 return;
 
             WebClientEx webclient = (WebClientEx)sender;
@@ -216,6 +217,7 @@ namespace WebAnalyzer.UrlInfo
             }
             else
             {
+                DownloadPercentage = 100;
                 if (webclient.HeadOnly)
                     DownloadStatus = UrlDownloadStatuses.HeadRecieved;
                 else
@@ -263,6 +265,7 @@ namespace WebAnalyzer.UrlInfo
         public void ClearData()
         {
             DisposeWebClient();
+            DownloadPercentage = 0;
             TotalBytesToReceive = 0;
             BytesReceived = 0;
             DownloadStatus = UrlDownloadStatuses.NotAvailable;

@@ -21,7 +21,7 @@ namespace WebAnalyzer.UrlInfo
 
         public override bool Equals(object obj)
         {
-            if (obj.GetType() == typeof(UrlFilter))
+            if (obj != null && obj.GetType() == typeof(UrlFilter))
             {
                 UrlFilter Filter = (UrlFilter)obj;
                 return Filter.AnalyzeMode == AnalyzeMode && Filter.Expression == Expression;

@@ -261,7 +261,6 @@ namespace WebAnalyzer {
         /// </summary>
         private void InitAnalyzer() {
             AnalyzeQueue = new Queue<UrlContent>();
-            AnalyzerManager.AnalyzeFinished += AnalyzerManager_AnalyzeFinished;
         }
 
         /// <summary>
@@ -270,6 +269,11 @@ namespace WebAnalyzer {
         /// <param name="Sender"></param>
         /// <param name="e"></param>
         private void AnalyzerManager_AnalyzeFinished(object Sender, UrlContentEventHandlerArg e) {
+            if (!IsRunningMode) AnalyzerManager.AnalyzeFinished -= AnalyzerManager_AnalyzeFinished;
+            if (!UrlContentList.Contains(e.Content)) {
+                AnalyzeNext();
+                return;
+            }
             RaiseAnalyzeFinished(e.Content);
             // دریافت نشانی های مرتبط با نشانی جاری و افزودن ایشان به صف دریافت نشانی ها
             foreach (var st in e.Content.RelatedUrls) {
@@ -341,6 +345,8 @@ namespace WebAnalyzer {
         /// بررسی بودن پردازنده در مسیر پردازش
         /// </summary>
         private void StartAnalyze() {
+            AnalyzerManager.AnalyzeFinished -= AnalyzerManager_AnalyzeFinished;
+            AnalyzerManager.AnalyzeFinished += AnalyzerManager_AnalyzeFinished;
             //اگر پردازنده دردسترس نباشد
             //پردازش مربوطه انجام می گیرد
             AnalyzeNext();

@@ -34,6 +34,9 @@ namespace WebAnalyzer {
         /// </summary>
         /// <param name="items">فهرست نشانی های مورد نظر</param>
         public void EnqueueRange(string[] items) {
+            foreach (var item in items)
+                if (!Uri.IsWellFormedUriString(item, UriKind.Absolute))
+                    throw new ArgumentException(item + " is not well formed URL");
             List.AddRange(items);
             OnItemAdded();
         }
@@ -42,7 +45,10 @@ namespace WebAnalyzer {
         /// </summary>
         /// <param name="item">نشانی مورد نظر</param>
         public void EnqueueBegin(string item) {
+            if (!Uri.IsWellFormedUriString(item, UriKind.Absolute))
+                throw new ArgumentException(item + " is not well formed URL");
             List.Insert(0, item);
+            OnItemAdded();
         }
         /// <summary>
         /// حذف یک نشانی از صف

@@ -26,6 +26,7 @@ namespace IronWebAnalyzer
 
         private void T_Tick(object sender, EventArgs e)
         {
+            ((DispatcherTimer)sender).Stop();
             this.CanClose = true;
             this.Close();
         }

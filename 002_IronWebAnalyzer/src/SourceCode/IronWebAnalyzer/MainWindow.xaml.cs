@@ -100,6 +100,12 @@ namespace IronWebAnalyzer
             if (resp != null && resp.Value)
             {
                 Project pro = new Project(frmProjInfo.txtMainUrl.Text, frmProjInfo.txtProjectName.Text);
+                if (App.Project != null)
+                {
+                    Close_Executed(sender, e);
+                    if (App.Project != null)
+                        return;
+                }
                 InitProject(pro);                
                 App.FilePath = "";
             }
@@ -259,6 +265,7 @@ namespace IronWebAnalyzer
                     return;
             }
 
+            App.Project.Stop();
             App.Project = null;
 
             UrlGrid.DataContext = null;
@@ -599,14 +606,16 @@ namespace IronWebAnalyzer
                 {
                     UrlList ue = new UrlList();
                     ue.Owner = this;
-                    XmlTextReader Reader = new XmlTextReader(new FileStream(Open.FileName, FileMode.Open));
-                    Reader.XmlResolver = null;
-                    while (!Reader.EOF)
+                    using (XmlTextReader Reader = new XmlTextReader(new FileStream(Open.FileName, FileMode.Open)))
                     {
-                        Reader.Read();
-                        if (Reader.NodeType == XmlNodeType.Element && Reader.Name == "loc")
+                        Reader.XmlResolver = null;
+                        while (!Reader.EOF)
                         {
-                            ue.txtURLs.Text += Environment.NewLine + Reader.ReadElementContentAsString();
+                            Reader.Read();
+                            if (Reader.NodeType == XmlNodeType.Element && Reader.Name == "loc")
+                            {
+                                ue.txtURLs.Text += Environment.NewLine + Reader.ReadElementContentAsString();
+                            }
                         }
                     }
                     if (ue.ShowDialog().Value)
@@ -810,51 +819,61 @@ namespace IronWebAnalyzer
             bool? Result = Open.ShowDialog();
             if (Result != null && Result.Value)
             {
-                XmlDocument X = new XmlDocument();
-                X.XmlResolver = null;
-
-                X.Load(Open.FileName);
-                if (X.DocumentElement.Name == "iwaproject")
+                try
                 {
-                    Project Pro = new Project(X.DocumentElement.Attributes["mainurl"].Value, X.DocumentElement.Attributes["name"].Value);
-                    Pro.FollowUrls = Boolean.Parse(X.DocumentElement.Attributes["followurls"].Value);
-                    Pro.DownloadHeadForAll = Boolean.Parse(X.DocumentElement.Attributes["downloadheadforall"].Value);
+                    XmlDocument X = new XmlDocument();
+                    X.XmlResolver = null;
 
-                    Pro.UrlQueue.Clear();
-                    Pro.DownloadFilters.Clear();
-
-                    foreach (XmlElement Node in X.DocumentElement.ChildNodes)
+                    X.Load(Open.FileName);
+                    if (X.DocumentElement.Name == "iwaproject")
                     {
-                        switch (Node.Name)
+                        Project Pro = new Project(X.DocumentElement.Attributes["mainurl"].Value, X.DocumentElement.Attributes["name"].Value);
+                        Pro.FollowUrls = Boolean.Parse(X.DocumentElement.Attributes["followurls"].Value);
+                        Pro.DownloadHeadForAll = Boolean.Parse(X.DocumentElement.Attributes["downloadheadforall"].Value);
+
+                        Pro.UrlQueue.Clear();
+                        Pro.DownloadFilters.Clear();
+
+                        foreach (XmlElement Node in X.DocumentElement.ChildNodes)
                         {
-                            case "filters":
-                                foreach (XmlElement Node2 in Node.ChildNodes)
-                                {
-                                    Pro.DownloadFilters.Add(UrlInfo.UrlFilter.ReadXml(Node2));
-                                }
-                                break;
-                            case "downloadqueue":
-                                foreach (XmlElement Node2 in Node.ChildNodes)
-                                {
-                                    Pro.UrlQueue.Enqueue(Node2.InnerText);
-                                }
-                                break;
-                            case "urls":
-                                foreach (XmlElement Node2 in Node.ChildNodes)
-                                {
-                                    Pro.UrlContentList.Add(UrlInfo.UrlContent.ReadXml(Node2));
-                                }
-                                break;
+                            switch (Node.Name)
+                            {
+                                case "filters":
+                                    foreach (XmlElement Node2 in Node.ChildNodes)
+                                    {
+                                        Pro.DownloadFilters.Add(UrlInfo.UrlFilter.ReadXml(Node2));
+                                    }
+                                    break;
+                                case "downloadqueue":
+                                    foreach (XmlElement Node2 in Node.ChildNodes)
+                                    {
+                                        Pro.UrlQueue.Enqueue(Node2.InnerText);
+                                    }
+                                    break;
+                                case "urls":
+                                    foreach (XmlElement Node2 in Node.ChildNodes)
+                                    {
+                                        Pro.UrlContentList.Add(UrlInfo.UrlContent.ReadXml(Node2));
+                                    }
+                                    break;
+                            }
                         }
+                        if (App.Project != null)
+                        {
+                            Close_Executed(sender, e);
+                            if (App.Project != null)
+                                return;
+                        }
+                        InitProject(Pro);
+                        isProjectSaved = true;
+                        App.FilePath = Open.FileName;
+
+
                     }
-                    InitProject(Pro);
-                    isProjectSaved = true;
-                    App.FilePath = Open.FileName;
-
-
+                    else
+                        MessageBox.Show("'" + Open.FileName + "' is not valid iron web analyze project", "File Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
-                else
-                    MessageBox.Show("'" + Open.FileName + "' is not valid iron web analyze project", "File Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                catch (Exception ex) { MessageBox.Show("Could not open project\n" + ex.Message, "Open Error", MessageBoxButton.OK, MessageBoxImage.Error); }
             }
         }
 

@@ -74,12 +74,13 @@ namespace WebAnalyzer.Analyzers {
             AsStream.Seek(0, SeekOrigin.Begin);
         }
         private string _AsString = "";
+        private Encoding TextEncoding = Encoding.UTF8;
         /// <summary>
         /// دسترسی به محتویات در یک رشته
         /// </summary>
         public string AsString {
             get {
-                if (_AsString == "") _AsString = Encoding.UTF8.GetString(Data);
+                if (_AsString == "") _AsString = TextEncoding.GetString(Data);
                 return _AsString;
             }
         }
@@ -143,6 +144,8 @@ namespace WebAnalyzer.Analyzers {
             this.StatusCode = (int)content.HttpStatusCode;
             this.ResponseUrl = content.ResponseUri.ToString();
             this.Charset = content.CharacterSet;
+            if (content.ContentType != null && content.ContentType.ToLower().Contains("charset="))
+                try { TextEncoding = Encoding.GetEncoding(Charset); } catch (ArgumentException) { }
             this.Data = content.Data;
             Messages = new List<UrlMessage>();
             RelatedUrl = new List<string>();
