@@ -124,9 +124,9 @@ namespace WebAnalyzer.Analyzers
                 {
                     string rurl = "";
                     Uri Parenturl = new Uri(content.URL);
-                    Uri tryAbsoululeUri;
+                    Uri tryAbsoluteUri;
                     if (Uri.IsWellFormedUriString(url, UriKind.Absolute)) rurl = url;
-                    else if (Uri.TryCreate(Parenturl, url, out tryAbsoululeUri)) rurl = tryAbsoululeUri.AbsoluteUri;
+                    else if (Uri.TryCreate(Parenturl, url, out tryAbsoluteUri)) rurl = tryAbsoluteUri.AbsoluteUri;
                     if (!Uri.IsWellFormedUriString(rurl, UriKind.Absolute)) content.Messages.Add(new UrlMessage(py.Url, "[Analyzer Runner]", an.Name + " analyzer tried to add " + url + " as related url of this url" + " but analyzer runner could not convert this url to Absolute url", MessageTypes.Warning));
                     if (rurl != "" && !content.RelatedUrls.Contains(rurl)) content.RelatedUrls.Add(rurl);
                 }

@@ -30,8 +30,7 @@ namespace WebAnalyzer.Parser
 
             foreach (HtmlNode childNode in Node.ChildNodes)
             {
-                List<HtmlNode> ChildNodes = GetElementByTag(TagName, childNode);
-                list.AddRange(ChildNodes);
+                list.AddRange(GetElementByTag(TagName, childNode));
             }
 
             return list;

@@ -249,7 +249,6 @@ namespace WebAnalyzer.UrlInfo
                 this.CharacterSet = response.CharacterSet;
                 this.ContentType = response.ContentType;
                 this.Cookies = response.Cookies;
-                this.Headers = response.Headers;
                 this.LastModified = response.LastModified;
                 this.ProtocolVersion = response.ProtocolVersion;
                 this.ResponseUri = response.ResponseUri;

@@ -36,8 +36,8 @@ namespace WebAnalyzer.UrlInfo {
             this.URL = URL;
         }
 
-        public UrlMessage(string URL, string AnalyzerName, string Descripion, MessageTypes MessageType, int LineNumber, int LinePosition)
-            : this(URL, AnalyzerName, Descripion, MessageType) {
+        public UrlMessage(string URL, string AnalyzerName, string Description, MessageTypes MessageType, int LineNumber, int LinePosition)
+            : this(URL, AnalyzerName, Description, MessageType) {
             this.LineNumber = LineNumber;
             this.LinePosition = LinePosition;
         }

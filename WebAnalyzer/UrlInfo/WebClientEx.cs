@@ -25,8 +25,7 @@ namespace WebAnalyzer.UrlInfo {
                 Type type = typeof(WebClient);
                 FieldInfo fieldInfo = type.GetField("m_WebResponse", BindingFlags.NonPublic | BindingFlags.Instance)
                     ?? type.GetField("_webResponse", BindingFlags.NonPublic | BindingFlags.Instance);
-                WebResponse response = (WebResponse)fieldInfo.GetValue(this);
-                return response;
+                return (WebResponse)fieldInfo.GetValue(this);
             }
         }
         protected override WebRequest GetWebRequest(Uri address) {
