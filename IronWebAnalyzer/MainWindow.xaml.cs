@@ -131,7 +131,7 @@ namespace IronWebAnalyzer
 
         private static void InitProxy()
         {
-            Project.ProxyMode = (UrlInfo.ProxyModes)Settings.Default.HaveProxy;
+            Project.ProxyMode = Settings.Default.HaveProxy;
             if (Project.ProxyMode == UrlInfo.ProxyModes.SpecifiedProxy)
                 Project.Proxy = new WebProxy(Settings.Default.ProxyAddress, Settings.Default.ProxyPort);
             Project.RequestTimeout = Settings.Default.Timeout;

@@ -26,11 +26,10 @@ namespace IronWebAnalyzer
             get
             {
                 DirectoryInfo dirInfo = new DirectoryInfo(DirectoryPath);
-                var x = dirInfo.GetFiles()
+                return dirInfo.GetFiles()
                     .Where(f =>
                         f.Extension == ".pkg")
                     .Select(f => f.Name.Substring(0, f.Name.Length - 4));
-                return x;
             }
         }
 

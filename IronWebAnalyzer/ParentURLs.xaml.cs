@@ -18,25 +18,25 @@ namespace IronWebAnalyzer
             this.UrlInfo = URL;
             InitializeComponent();
         }
-        private UrlContent p;
+        private UrlContent _UrlInfo;
 
         public UrlContent UrlInfo
         {
-            get { return p; }
-            set { p = value; }
+            get { return _UrlInfo; }
+            set { _UrlInfo = value; }
         }
 
         public string[] ParentURLsList
         {
             get
             {
-                List<string> x = new List<string>();
-                foreach (UrlContent i in App.Project.UrlContentList)
+                List<string> Parents = new List<string>();
+                foreach (UrlContent Downloaded in App.Project.UrlContentList)
                 {
-                    if (i.RelatedUrls.Contains(this.UrlInfo.URL))
-                        x.Add(i.URL);
+                    if (Downloaded.RelatedUrls.Contains(this.UrlInfo.URL))
+                        Parents.Add(Downloaded.URL);
                 }
-                return x.ToArray<string>();
+                return Parents.ToArray();
             }
         }
     }
