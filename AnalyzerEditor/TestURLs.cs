@@ -60,12 +60,12 @@ namespace AnalyzerEditor
             
             string[] urls = (string[])(value);
             if (urls.Length == 0) return null;
-            string lnkLday = urls[0];
+            string text = urls[0];
             for (int i = 1; i < urls.Length; i++)
             {
-                lnkLday += Environment.NewLine + urls[i];
+                text += Environment.NewLine + urls[i];
             }
-            return lnkLday;
+            return text;
         }
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
