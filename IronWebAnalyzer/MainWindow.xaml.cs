@@ -148,10 +148,10 @@ namespace IronWebAnalyzer
             {
                 if (HaveFilter)
                 {
-                    var rr = App.Project.UrlContentList.Where(x => x.URL == (String)this.lblFilter.Content);
+                    var Filtered = App.Project.UrlContentList.Where(x => x.URL == (String)this.lblFilter.Content);
 
-                    if (rr.Count() == 1)
-                        return rr.First().Messages;
+                    if (Filtered.Count() == 1)
+                        return Filtered.First().Messages;
                     else
                         return new List<UrlInfo.UrlMessage>();
                 }
